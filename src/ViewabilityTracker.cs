@@ -239,7 +239,7 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         RaycastHit2D[] rayIntersection = Physics2D.GetRayIntersectionAll(ray);
         foreach (RaycastHit2D intersection in rayIntersection)
         {
-            if (intersection.collider == GetComponent<Collider>())
+            if (intersection.collider == GetComponent<Collider2D>())
             {
                 return HitResult.ObstructedHit;
             }
@@ -429,6 +429,12 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         }
 
         return false;
+    }
+
+    // The polling names this method so.
+    private void FA910520E593FF34CA4F6CB859A3F2B71894125A018814EE980A64E959649555()
+    {
+        CheckForImpression();
     }
 
     private void CheckForImpression()

@@ -1,0 +1,6 @@
+internal enum HitResult
+{
+    Miss,
+    ObstructedHit,
+    UnobstructedHit
+}
