@@ -263,13 +263,13 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         var results = new List<RaycastResult>();
         raycaster.Raycast(pointerData, results);
 
-        // The lowest depth among the results is treated as the topmost element.
-        var depth = int.MaxValue;
+        // The highest depth among the results is the topmost element.
+        var depth = int.MinValue;
         GameObject topResultGameObject = null;
         bool hitSelf = false;
         foreach (RaycastResult color32 in results)
         {
-            if (color32.depth < depth)
+            if (color32.depth > depth)
             {
                 depth = color32.depth;
                 topResultGameObject = color32.gameObject;
@@ -282,9 +282,8 @@ internal sealed class ViewabilityTracker : MonoBehaviour
             }
         }
 
-        // Any hit on this object counts as unobstructed, even when another element has lower
-        // depth.
-        if (hitSelf)
+        // A hit on this object counts as unobstructed only when no element lies over it.
+        if (hitSelf && topResultGameObject == gameObject)
         {
             return HitResult.UnobstructedHit;
         }
@@ -317,8 +316,8 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         }
 
         // Misses are excluded from both counts, so the ratio is visible over obstructed plus
-        // visible; if every sample misses, this is 0/0 and yields NaN.
-        return visiblePoints / totalPointsScanned;
+        // visible; if every sample misses, it is 0.
+        return totalPointsScanned > 0 ? visiblePoints / totalPointsScanned : 0;
     }
 
     public HitResult GetWorldHitResult(Vector3 position)
@@ -380,22 +379,27 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         }
 
         // Same counting rule as the screen scan: misses count toward neither total, and all misses
-        // give NaN.
-        return visiblePoints / totalPointsScanned;
+        // give 0.
+        return totalPointsScanned > 0 ? visiblePoints / totalPointsScanned : 0;
     }
 
     private bool IsOnScreen()
     {
         RectTransform rectTransform = GetComponent<RectTransform>();
+        // A sprite has no RectTransform; its collider's bounds already placed it on the screen.
+        if (rectTransform == null)
+        {
+            return true;
+        }
 
         var canvasRect = new Rect(0.0f, 0.0f, Screen.width, Screen.height);
 
         Vector2 componentSize = Vector2.Scale(rectTransform.rect.size, rectTransform.lossyScale);
         // The y value is flipped from a bottom-up screen origin to a top-down rect origin before
-        // the overlap test.
+        // the overlap test; the position already holds the anchored offset.
         var componentRect = new Rect(
-            rectTransform.position.x + rectTransform.anchoredPosition.x,
-            Screen.height - rectTransform.position.y - rectTransform.anchoredPosition.y,
+            rectTransform.position.x,
+            Screen.height - rectTransform.position.y,
             componentSize.x,
             componentSize.y);
         return canvasRect.Overlaps(componentRect);

@@ -74,10 +74,21 @@ public class ViewabilityTrackerTests
         Assert.Throws<InvalidOperationException>(() => Track(new GameObject("bare")));
     }
 
-    [Fact]
-    public void Impressions_RaisedOnEachPollUntilStopTracking()
+    [Theory]
+    [InlineData(false, false)]
+    [InlineData(true, false)] // a 2D sprite, with no RectTransform
+    [InlineData(true, true)] // a 2D element anchored to the screen's bottom left corner
+    public void Impressions_RaisedOnEachPollUntilStopTracking(bool flat, bool anchored)
     {
-        ViewabilityTracker tracker = Track(Box(500, 250, 0, 200, 100));
+        GameObject ad = Box(500, 250, 0, 200, 100, flat);
+        if (anchored)
+        {
+            RectTransform rectTransform = ad.AddComponent<RectTransform>();
+            rectTransform.position = new Vector3(500, 250, 0);
+            rectTransform.anchoredPosition = new Vector2(500, 250);
+            rectTransform.rect = new Rect(-100, -50, 200, 100);
+        }
+        ViewabilityTracker tracker = Track(ad);
         Run(23); // polls at 0, 0.1, 0.2, 0.3 and 0.4 s
         Assert.Equal(5, impressions);
         tracker.StopTracking();
@@ -179,6 +190,13 @@ public class ViewabilityTrackerTests
         new GameObject("events").AddComponent<EventSystem>();
         Assert.Equal(HitResult.UnobstructedHit, tracker.GetScreenHitResult(new Vector3(250, 100, 0)));
         Assert.Equal(HitResult.ObstructedHit, tracker.GetScreenHitResult(new Vector3(330, 100, 0)));
+        // A cover made later is drawn over the ad's left part.
+        RectTransform cover = new GameObject("cover").AddComponent<RectTransform>();
+        cover.parent = canvas.transform;
+        cover.position = new Vector3(190, 100, 0);
+        cover.rect = new Rect(-50, -50, 100, 100);
+        Assert.Equal(HitResult.ObstructedHit, tracker.GetScreenHitResult(new Vector3(220, 100, 0)));
+        Assert.Equal(HitResult.UnobstructedHit, tracker.GetScreenHitResult(new Vector3(250, 100, 0)));
     }
 
     [Fact]

@@ -29,22 +29,20 @@ namespace UnityEngine.UI
     public class GraphicRaycaster : Component
     {
         // Each object at or below the raycaster's whose screen rectangle holds the pointer; its depth
-        // is how far below the raycaster's object it lies.
+        // is its place in the scene, as objects made later are drawn over those made before.
         public void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
         {
             foreach (GameObject candidate in GameObject.scene)
             {
-                int depth = 0;
                 GameObject above = candidate;
                 while (above != null && above != gameObject)
                 {
                     above = above.transform.parent?.gameObject;
-                    depth++;
                 }
                 if (above != null && candidate.transform is RectTransform rectTransform &&
                     rectTransform.ScreenRect().Contains(eventData.position))
                 {
-                    resultAppendList.Add(new RaycastResult { depth = depth, gameObject = candidate });
+                    resultAppendList.Add(new RaycastResult { depth = GameObject.scene.IndexOf(candidate), gameObject = candidate });
                 }
             }
         }
