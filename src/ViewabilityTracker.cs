@@ -266,7 +266,6 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         // The highest depth among the results is the topmost element.
         var depth = int.MinValue;
         GameObject topResultGameObject = null;
-        bool hitSelf = false;
         foreach (RaycastResult color32 in results)
         {
             if (color32.depth > depth)
@@ -274,20 +273,9 @@ internal sealed class ViewabilityTracker : MonoBehaviour
                 depth = color32.depth;
                 topResultGameObject = color32.gameObject;
             }
-
-            // return UnobstructedHit for itself in the hierarchy
-            if (color32.gameObject == gameObject)
-            {
-                hitSelf = true;
-            }
         }
 
         // A hit on this object counts as unobstructed only when no element lies over it.
-        if (hitSelf && topResultGameObject == gameObject)
-        {
-            return HitResult.UnobstructedHit;
-        }
-
         return topResultGameObject == gameObject ? HitResult.UnobstructedHit : HitResult.ObstructedHit;
     }
 
