@@ -95,11 +95,11 @@ internal sealed class ViewabilityTracker : MonoBehaviour
                 // a click only if both press and release land on it.
                 pressed = true;
 
-                var mouseDownEventArgs = new ClickRecord();
-                mouseDownEventArgs.Position = Input.mousePosition;
+                var mouseDownRecord = new ClickRecord();
+                mouseDownRecord.Position = Input.mousePosition;
                 // Game time in milliseconds, so Previous and Current share one clock.
-                mouseDownEventArgs.Timestamp = Time.time * 1000;
-                lastMouseDown = mouseDownEventArgs;
+                mouseDownRecord.Timestamp = Time.time * 1000;
+                lastMouseDown = mouseDownRecord;
             }
         }
 
@@ -110,10 +110,10 @@ internal sealed class ViewabilityTracker : MonoBehaviour
                                         : GetWorldHitResult(Input.mousePosition);
             if (pressed && upHitResult == HitResult.UnobstructedHit)
             {
-                var mouseUpEventArgs = new ClickRecord();
-                mouseUpEventArgs.Position = Input.mousePosition;
-                mouseUpEventArgs.Timestamp = Time.time * 1000;
-                RaiseClicked(lastMouseDown, mouseUpEventArgs);
+                var mouseUpRecord = new ClickRecord();
+                mouseUpRecord.Position = Input.mousePosition;
+                mouseUpRecord.Timestamp = Time.time * 1000;
+                RaiseClicked(lastMouseDown, mouseUpRecord);
             }
 
             // Cleared on every release, whether or not a click was raised, so a later release
@@ -266,12 +266,12 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         // The highest depth among the results is the topmost element.
         var depth = int.MinValue;
         GameObject topResultGameObject = null;
-        foreach (RaycastResult color32 in results)
+        foreach (RaycastResult raycastResult in results)
         {
-            if (color32.depth > depth)
+            if (raycastResult.depth > depth)
             {
-                depth = color32.depth;
-                topResultGameObject = color32.gameObject;
+                depth = raycastResult.depth;
+                topResultGameObject = raycastResult.gameObject;
             }
         }
 
