@@ -154,9 +154,8 @@ internal sealed class ViewabilityTracker : MonoBehaviour
 
     internal ExposureResult CalculateExposure()
     {
-        GameObject fooGameObject = gameObject;
         var retVal = new ExposureResult();
-        if (fooGameObject == null)
+        if (gameObject == null)
         {
             return retVal;
         }
@@ -164,14 +163,14 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         retVal.ScreenCoverage = 0;
         Camera camera = CameraUtility.GetCamera();
         // Without a collider there are no bounds to project, so the result keeps its defaults.
-        if (fooGameObject.GetComponent<Collider>() != null || fooGameObject.GetComponent<Collider2D>() != null)
+        if (gameObject.GetComponent<Collider>() != null || gameObject.GetComponent<Collider2D>() != null)
         {
             Bounds bounds = is2D
-                       ? fooGameObject.GetComponent<Collider2D>().bounds
-                       : fooGameObject.GetComponent<Collider>().bounds;
+                       ? gameObject.GetComponent<Collider2D>().bounds
+                       : gameObject.GetComponent<Collider>().bounds;
 
-            Vector3 min = CameraUtility.GetScreenMin(fooGameObject, camera, bounds);
-            Vector3 max = CameraUtility.GetScreenMax(fooGameObject, camera, bounds);
+            Vector3 min = CameraUtility.GetScreenMin(gameObject, camera, bounds);
+            Vector3 max = CameraUtility.GetScreenMax(gameObject, camera, bounds);
 
             float left = Math.Max(0, min.x);
             float right = Math.Min(Screen.width, max.x);
@@ -225,7 +224,7 @@ internal sealed class ViewabilityTracker : MonoBehaviour
             // Check whether a 3D collider is rendered in front of us.
             RaycastHit raycastHit;
             // A 3D hit counts as covering only if it is at least as close as the 2D hit.
-            bool obstructed = Physics.Raycast(ray, out raycastHit, System.Single.PositiveInfinity)
+            bool obstructed = Physics.Raycast(ray, out raycastHit, Mathf.Infinity)
                               && hit.distance >= raycastHit.distance;
             if (obstructed)
             {
@@ -432,7 +431,7 @@ internal sealed class ViewabilityTracker : MonoBehaviour
     private void CheckForImpression()
     {
         // Checked on every poll, so Impressed can be raised repeatedly while the ad stays visible.
-        if ((!stopped && IsVisible()))
+        if (!stopped && IsVisible())
         {
             // Raised with no null check, so a subscriber must be attached before polling starts.
             Impressed(this, EventArgs.Empty);
