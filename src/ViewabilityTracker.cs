@@ -444,11 +444,11 @@ internal sealed class ViewabilityTracker : MonoBehaviour
     /// </summary>
     private void RaiseClicked(ClickRecord previousEvent, ClickRecord newEvent)
     {
-        var retVal = new ClickEventArgs();
-        retVal.Current = newEvent;
-        retVal.Previous = previousEvent;
+        var eventArgs = new ClickEventArgs();
+        eventArgs.Current = newEvent;
+        eventArgs.Previous = previousEvent;
 
         // Raised with no null check; a subscriber must be attached before the first click.
-        Clicked(this, retVal);
+        Clicked(this, eventArgs);
     }
 }
