@@ -311,15 +311,15 @@ internal sealed class ViewabilityTracker : MonoBehaviour
     {
         Ray ray = CameraUtility.GetCamera().ScreenPointToRay(position);
 
-        RaycastHit raycast;
-        if (Physics.Raycast(ray, out raycast, Mathf.Infinity))
+        RaycastHit raycastHit;
+        if (Physics.Raycast(ray, out raycastHit, Mathf.Infinity))
         {
-            RaycastHit2D raycast2d = Physics2D.GetRayIntersection(ray);
+            RaycastHit2D raycastHit2D = Physics2D.GetRayIntersection(ray);
             // A 2D collider at a distance equal to or nearer than the 3D hit counts as being in
             // front.
-            var hit2D = raycast2d.collider != null && raycast2d.distance <= raycast.distance;
+            var hit2D = raycastHit2D.collider != null && raycastHit2D.distance <= raycastHit.distance;
 
-            if (raycast.collider == GetComponent<Collider>())
+            if (raycastHit.collider == GetComponent<Collider>())
             {
                 if (hit2D)
                 {
@@ -335,7 +335,7 @@ internal sealed class ViewabilityTracker : MonoBehaviour
 
         // No 3D collider lay under the ray at all, so our own collider is tested directly before
         // falling back to UI canvas raycasting.
-        if (gameObject.GetComponent<Collider>().Raycast(ray, out raycast, Mathf.Infinity))
+        if (gameObject.GetComponent<Collider>().Raycast(ray, out raycastHit, Mathf.Infinity))
         {
             return HitResult.UnobstructedHit;
         }
