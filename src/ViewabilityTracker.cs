@@ -422,7 +422,7 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         return false;
     }
 
-    // The polling names this method so.
+    // InvokeRepeating polls through this method by name.
     private void FA910520E593FF34CA4F6CB859A3F2B71894125A018814EE980A64E959649555()
     {
         CheckForImpression();
