@@ -235,8 +235,8 @@ internal sealed class ViewabilityTracker : MonoBehaviour
         }
 
         // Reached only when the nearest 2D hit is not our own collider.
-        RaycastHit2D[] rayIntersection = Physics2D.GetRayIntersectionAll(ray);
-        foreach (RaycastHit2D intersection in rayIntersection)
+        RaycastHit2D[] intersections = Physics2D.GetRayIntersectionAll(ray);
+        foreach (RaycastHit2D intersection in intersections)
         {
             if (intersection.collider == GetComponent<Collider2D>())
             {
